@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace CartoonizePainter
+{
+    public partial class App : Application
+    {
+    }
+}
