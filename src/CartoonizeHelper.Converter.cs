@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Globalization;
 using System.IO;
+using System.Runtime.CompilerServices;
 
 namespace CartoonizePainter
 {
@@ -34,8 +35,10 @@ namespace CartoonizePainter
         /// <summary>
         /// Replaces imageFile with the picture that effectId makes of it, through the converter
         /// programs in exePath: ca.exe (G'MIC), ct.exe and cpst.exe (ImageMagick's convert and
-        /// composite). An id with no effect leaves the picture as it is.
+        /// composite). An id with no effect leaves the picture as it is. One conversion runs at a
+        /// time, as they share the step images.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static void CartoonizeImage(string exePath, string imageFile, int effectId, string imageMagickPath)
         {
             string picture = Quote(imageFile);

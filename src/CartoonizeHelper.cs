@@ -29,7 +29,7 @@ namespace CartoonizePainter
                 p -= 100;
                 path1 += "\\InstagramEffects\\";
             }
-            if (p >= 200 && p < 400)
+            if (p >= 300 && p < 400)
             {
                 p -= 300;
                 path1 += "\\VariousFrames\\";

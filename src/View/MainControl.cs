@@ -347,12 +347,13 @@ namespace CartoonizePainter.View
         }
         private void SaveToFile(string fileName)
         {
-            var encoder = GetEncoderInfo("image/jpeg");
+            var extension = Path.GetExtension(fileName).ToLowerInvariant();
+            var encoder = GetEncoderInfo(extension == ".png" ? "image/png" : extension == ".gif" ? "image/gif" : "image/jpeg");
             var encoderParameters = new System.Drawing.Imaging.EncoderParameters(1);
             var encoderParameter = new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)80);
             encoderParameters.Param[0] = encoderParameter;
             var imageToView = drawingCanvas.ExportToImage();
-            imageToView.Save(fileName, System.Drawing.Imaging.ImageFormat.Jpeg);
+            imageToView.Save(fileName, encoder, encoderParameters);
         }
         /// <summary>
         /// Returns the first installed encoder whose MIME type matches, or null if none does.
@@ -414,9 +415,9 @@ namespace CartoonizePainter.View
             // replacing "tmp" with "jpg" gives a name that GetTempFileName did not create.
             File.Copy(lastApply, tempS);
 
-            // This poller refreshes the percentage every 50 ms until Completed is set on the UI
-            // thread after the result is shown, so it can never stop before the converter
-            // finishes.
+            // This poller refreshes the percentage every 50 ms until Completed is set, on the UI
+            // thread after the result is shown or when the conversion fails, so it can never stop
+            // before the converter finishes.
             Task.Factory.StartNew((() =>
             {
                 while (!Completed)
@@ -473,7 +474,7 @@ namespace CartoonizePainter.View
                     this.Completed = true;
                 }));
 
-            });
+            }).ContinueWith(t => Completed = true, TaskContinuationOptions.OnlyOnFaulted);
         }
 
         private void SetProgressBarVisibility(Visibility visibility, string message, bool showRegWindow)
@@ -499,6 +500,7 @@ namespace CartoonizePainter.View
         }
      
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         private static void InitCartoonizer()
         {
             if (!IS_INITIALIZED)
@@ -722,12 +724,14 @@ namespace CartoonizePainter.View
                     {
                         var res = (1800.0f / img.Width);
                         var ht = img.Height * res;
+                        var original = img;
                         img = resizeImage(img, new System.Drawing.Size(1800, (int)ht));
+                        original.Dispose();
                         img.Save(gmicLoc, System.Drawing.Imaging.ImageFormat.Jpeg);
                         dlg.FileName = gmicLoc;
                     }
-                    // The source image is disposed here, which releases the lock that FromFile
-                    // holds on the file before the canvas loads it.
+                    // The image is disposed here (a replaced original already is), which releases the
+                    // lock that FromFile holds on the file before the canvas loads it.
                     img.Dispose();
 
 
@@ -901,6 +905,10 @@ namespace CartoonizePainter.View
             // assigns one.
             bool result = (bool)e.Result;
             SetProgressBarVisibility(Visibility.Hidden, null, true);
+            if (!result)
+            {
+                MessageBox.Show("The picture could not be shared.");
+            }
         }
 
         void worker_DoWork(object sender, DoWorkEventArgs e)
@@ -927,19 +935,20 @@ namespace CartoonizePainter.View
             try
             {
                 Facebook.FacebookClient fb = new Facebook.FacebookClient(AccessToken);
-                var fileInfo = File.OpenRead(ImagePath);
-
-                // Any failure in creating the client or posting is swallowed and returned as
-                // false.
-                dynamic result = fb.Post("/me/photos", new
+                using (var fileInfo = File.OpenRead(ImagePath))
                 {
-                    message = Status,
-                    file = new Facebook.FacebookMediaStream
+                    // Any failure in creating the client or posting is swallowed and returned as
+                    // false.
+                    dynamic result = fb.Post("/me/photos", new
                     {
-                        ContentType = "image/jpg",
-                        FileName = Path.GetFileName(ImagePath)
-                    }.SetValue(fileInfo)
-                });
+                        message = Status,
+                        file = new Facebook.FacebookMediaStream
+                        {
+                            ContentType = "image/jpg",
+                            FileName = Path.GetFileName(ImagePath)
+                        }.SetValue(fileInfo)
+                    });
+                }
                 return true;
             }
             catch
