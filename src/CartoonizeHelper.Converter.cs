@@ -84,7 +84,7 @@ namespace CartoonizePainter
 
         /// <summary>
         /// The picture in fileName, without keeping the file locked; for an effect id of 1000 and
-        /// more, the mask that GetImae(effectId % 1000) loads is drawn over it, stretched to its size.
+        /// more, the mask that GetImage(effectId % 1000) loads is drawn over it, stretched to its size.
         /// </summary>
         public static Image GetImage(string fileName, int effectId)
         {
@@ -96,7 +96,7 @@ namespace CartoonizePainter
             }
             if (effectId >= 1000)
             {
-                using (var mask = GetImae(effectId % 1000))
+                using (var mask = GetImage(effectId % 1000))
                 using (var graphics = Graphics.FromImage(picture))
                 {
                     graphics.DrawImage(mask, 0, 0, picture.Width, picture.Height);

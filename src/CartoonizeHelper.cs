@@ -14,7 +14,7 @@ namespace CartoonizePainter
         /// Maps an effect number to a picture beside the program; for example, 105 loads
         /// Masks\InstagramEffects\effect_5.png.
         /// </summary>
-        public static System.Drawing.Bitmap GetImae(int p)
+        public static System.Drawing.Bitmap GetImage(int p)
         {
             string path1 = System.IO.Path.GetDirectoryName(typeof(CartoonizeHelper).Assembly.Location) + "\\Masks";
 

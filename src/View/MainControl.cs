@@ -207,7 +207,7 @@ namespace CartoonizePainter.View
 
             // The loop bound is inclusive, so it creates FILTERS_COUNT + 1 buttons with tags 1000
             // upward.
-            for (int val = 1000; val <= 1000 + AFrogeHelper.FILTERS_COUNT; val++)
+            for (int val = 1000; val <= 1000 + AForgeHelper.FILTERS_COUNT; val++)
             {
                 var btn = new Button
                 {
@@ -223,7 +223,7 @@ namespace CartoonizePainter.View
                 btn.Click += button_Click;
             }
 
-            for (int val = 0; val < AFrogeHelper.INSTAGRAM_EFFECTS_COUNT; val++)
+            for (int val = 0; val < AForgeHelper.INSTAGRAM_EFFECTS_COUNT; val++)
             {
                 var btn = new Button
                 {
@@ -239,7 +239,7 @@ namespace CartoonizePainter.View
                 btn.Click += button_Click;
             }
 
-            for (int val = 0; val < AFrogeHelper.VARIOUS_FRAMES_COUNT; val++)
+            for (int val = 0; val < AForgeHelper.VARIOUS_FRAMES_COUNT; val++)
             {
                 var btn = new Button
                 {
@@ -433,7 +433,7 @@ namespace CartoonizePainter.View
                 InitCartoonizer();
                 // The converter works on a copy of lastApply, so lastApply stays the pre-effect
                 // image that Undo reloads.
-                CartoonizeHelper.CartoonizeImage(MainExecutablesPath, tempS, effectId, GetImageMagicExecutablePath());
+                CartoonizeHelper.CartoonizeImage(MainExecutablesPath, tempS, effectId, GetImageMagickExecutablePath());
                 // Both callbacks are queued to the same dispatcher in this order, so the new
                 // background is set before the callback runs. This lets a SaveToFile callback
                 // export the converted image.
@@ -506,7 +506,7 @@ namespace CartoonizePainter.View
             if (!IS_INITIALIZED)
             {
                 string gmic = GetGmicExecutablePath();
-                string imageMagic = GetImageMagicExecutablePath();
+                string imageMagic = GetImageMagickExecutablePath();
 
                 MainExecutablesPath = Path.Combine(Path.GetTempPath(),
                     Path.GetFileNameWithoutExtension(Path.GetRandomFileName()));
@@ -617,7 +617,7 @@ namespace CartoonizePainter.View
             var path = Path.GetDirectoryName(Assembly.GetAssembly(typeof(MainControl)).Location);
             return Path.Combine(path, "C32");
         }
-        private static string GetImageMagicExecutablePath()
+        private static string GetImageMagickExecutablePath()
         {
             var path = Path.GetDirectoryName(Assembly.GetAssembly(typeof(MainControl)).Location);
             return Path.Combine(path, "IM");

@@ -1,6 +1,6 @@
 namespace CartoonizePainter
 {
-    public static class AFrogeHelper
+    public static class AForgeHelper
     {
         public const int FILTERS_COUNT = 4;
         public const int INSTAGRAM_EFFECTS_COUNT = 4;
