@@ -14,29 +14,29 @@ namespace CartoonizePainter
         /// Maps an effect number to a picture beside the program; for example, 105 loads
         /// Masks\InstagramEffects\effect_5.png.
         /// </summary>
-        public static System.Drawing.Bitmap GetImage(int p)
+        public static System.Drawing.Bitmap GetImage(int effectId)
         {
-            string path1 = System.IO.Path.GetDirectoryName(typeof(CartoonizeHelper).Assembly.Location) + "\\Masks";
+            string fileName = System.IO.Path.GetDirectoryName(typeof(CartoonizeHelper).Assembly.Location) + "\\Masks";
 
-            if (p < 100)
+            if (effectId < 100)
             {
-                path1 += "\\ColorEffects\\";
+                fileName += "\\ColorEffects\\";
             }
-            // Each check sees the shifted value, so after subtracting 100, p is 0 to 99 and no
-            // later range matches.
-            if (p >= 100 && p < 200)
+            // Each check sees the shifted value, so after subtracting 100, effectId is 0 to 99 and
+            // no later range matches.
+            if (effectId >= 100 && effectId < 200)
             {
-                p -= 100;
-                path1 += "\\InstagramEffects\\";
+                effectId -= 100;
+                fileName += "\\InstagramEffects\\";
             }
-            if (p >= 300 && p < 400)
+            if (effectId >= 300 && effectId < 400)
             {
-                p -= 300;
-                path1 += "\\VariousFrames\\";
+                effectId -= 300;
+                fileName += "\\VariousFrames\\";
             }
-            path1 += "effect_" + p.ToString() + ".png";
+            fileName += "effect_" + effectId.ToString() + ".png";
             // The Bitmap constructor throws if the file does not exist.
-            return new Bitmap(path1);
+            return new Bitmap(fileName);
         }
     }
 }

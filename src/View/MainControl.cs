@@ -32,7 +32,7 @@ namespace CartoonizePainter.View
         private string lastApply = string.Empty;
         private string lastOpened = null;
         FacebookLogin fbLogin = new FacebookLogin();
-        string tempSForUpload = "";
+        string uploadFileName = "";
         public MainControl()
         {
             InitializeComponent();
@@ -61,9 +61,9 @@ namespace CartoonizePainter.View
             int greenCorrection = (int)slider3.Value;
             // The fourth slider's -100..100 range is halved to -50..50 before it is passed on. The
             // other sliders are passed as truncated ints.
-            int blueCorrection = (int)sliderB.Value / 2;
-            int sataruation = (int)sliderC.Value;
-            drawingCanvas.AdjustBrightness(blueCorrection, sataruation, redCorrection, gammaCorrection, greenCorrection);
+            int brightnessCorrection = (int)sliderB.Value / 2;
+            int saturation = (int)sliderC.Value;
+            drawingCanvas.AdjustBrightness(brightnessCorrection, saturation, redCorrection, gammaCorrection, greenCorrection);
         }
         private void Button_Click(object sender, RoutedEventArgs e)
         {
@@ -84,7 +84,7 @@ namespace CartoonizePainter.View
             }
             var buttonStyle = (Style)this.FindResource("EffectsButtonSkin");
 
-            List<string> filesList2 = new List<string>()
+            List<string> effectFiles = new List<string>()
             {
                 "effects/effet234.jpg",
                 "effects/effet235.jpg",
@@ -140,7 +140,7 @@ namespace CartoonizePainter.View
                 "effects/effet285.jpg"
             };
 
-            foreach (var current in filesList2)
+            foreach (var current in effectFiles)
             {
 
                 // The number is read from the file name by cutting at the first '.' and skipping
@@ -172,7 +172,7 @@ namespace CartoonizePainter.View
             }
 
 
-            List<string> filesList3 = new List<string>()
+            List<string> resizeFiles = new List<string>()
             {
                 "effects/effet100.png",
                 "effects/effet101.png",
@@ -180,7 +180,7 @@ namespace CartoonizePainter.View
                 "effects/effet103.png"
 
             };
-            foreach (var current in filesList3)
+            foreach (var current in resizeFiles)
             {
                 var prefix = current.Substring(0, current.IndexOf('.'));
                 prefix = prefix.Substring(13);
@@ -373,7 +373,7 @@ namespace CartoonizePainter.View
             return null;
         }
         public static string MainExecutablesPath { get; set; }
-        public static string MainExecutablesPath1 { get; set; }
+        public static string ResizedImagesPath { get; set; }
 
         void UpdatePercentage()
         {
@@ -403,17 +403,17 @@ namespace CartoonizePainter.View
 
         protected bool Completed { get; set; }
 
-        public void ApplyEffect(int effectId, Action a)
+        public void ApplyEffect(int effectId, Action onCompleted)
         {
             SetProgressBarVisibility(Visibility.Visible, null, true);
             Completed = false;
 
             //1. Save Image to temp
-            string tempS = Path.GetTempFileName();
-            tempS = tempS.Substring(0, tempS.Length - 3) + "jpg";
+            string tempFileName = Path.GetTempFileName();
+            tempFileName = tempFileName.Substring(0, tempFileName.Length - 3) + "jpg";
             // File.Copy without overwrite throws if the target exists, so the path must be unused;
             // replacing "tmp" with "jpg" gives a name that GetTempFileName did not create.
-            File.Copy(lastApply, tempS);
+            File.Copy(lastApply, tempFileName);
 
             // This poller refreshes the percentage every 50 ms until Completed is set, on the UI
             // thread after the result is shown or when the conversion fails, so it can never stop
@@ -433,14 +433,14 @@ namespace CartoonizePainter.View
                 InitCartoonizer();
                 // The converter works on a copy of lastApply, so lastApply stays the pre-effect
                 // image that Undo reloads.
-                CartoonizeHelper.CartoonizeImage(MainExecutablesPath, tempS, effectId, GetImageMagickExecutablePath());
+                CartoonizeHelper.CartoonizeImage(MainExecutablesPath, tempFileName, effectId, GetImageMagickExecutablePath());
                 // Both callbacks are queued to the same dispatcher in this order, so the new
                 // background is set before the callback runs. This lets a SaveToFile callback
                 // export the converted image.
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     drawingCanvas.DeleteAll();
-                    drawingCanvas.SetBackground(tempS);
+                    drawingCanvas.SetBackground(tempFileName);
                 }));
 
                 this.Dispatcher.BeginInvoke(new Action(() =>
@@ -465,11 +465,11 @@ namespace CartoonizePainter.View
                         this.progressbartext_Update.Visibility = Visibility.Hidden;
                         this.progressbartext_Update.Visibility = Visibility.Hidden;
                     }
-                    if (a != null)
+                    if (onCompleted != null)
                     {
                         // Completed is set only after the callback returns, so the percentage
                         // keeps updating while the callback runs.
-                        a();
+                        onCompleted();
                     }
                     this.Completed = true;
                 }));
@@ -650,9 +650,9 @@ namespace CartoonizePainter.View
             int redCorrection = (int)slider1.Value;
             int gammaCorrection = (int)slider2.Value;
             int greenCorrection = (int)slider3.Value;
-            int blueCorrection = (int)sliderB.Value / 2;
-            int sataruation = (int)sliderC.Value;
-            drawingCanvas.AdjustBrightness(blueCorrection, sataruation, redCorrection, gammaCorrection, greenCorrection);
+            int brightnessCorrection = (int)sliderB.Value / 2;
+            int saturation = (int)sliderC.Value;
+            drawingCanvas.AdjustBrightness(brightnessCorrection, saturation, redCorrection, gammaCorrection, greenCorrection);
         }
 
         private void Slider2_ValueChanged_1(object sender, RoutedPropertyChangedEventArgs<double> e)
@@ -660,9 +660,9 @@ namespace CartoonizePainter.View
             int redCorrection = (int)slider1.Value;
             int gammaCorrection = (int)slider2.Value;
             int greenCorrection = (int)slider3.Value;
-            int blueCorrection = (int)sliderB.Value / 2;
-            int sataruation = (int)sliderC.Value;
-            drawingCanvas.AdjustBrightness(blueCorrection, sataruation, redCorrection, gammaCorrection, greenCorrection);
+            int brightnessCorrection = (int)sliderB.Value / 2;
+            int saturation = (int)sliderC.Value;
+            drawingCanvas.AdjustBrightness(brightnessCorrection, saturation, redCorrection, gammaCorrection, greenCorrection);
         }
 
         private void btnZoomIn_Click(object sender, RoutedEventArgs e)
@@ -703,18 +703,18 @@ namespace CartoonizePainter.View
                 {
                     var img = System.Drawing.Image.FromFile(dlg.FileName);
 
-                    MainExecutablesPath1 = Path.Combine(Path.GetTempPath(),
+                    ResizedImagesPath = Path.Combine(Path.GetTempPath(),
                    Path.GetFileNameWithoutExtension(Path.GetRandomFileName()));
                     
                     // "tempfiles" is appended with no separator, so the folder is a sibling named
                     // after the random name rather than a subfolder.
-                    if (!Directory.Exists(MainExecutablesPath1+"tempfiles"))
+                    if (!Directory.Exists(ResizedImagesPath+"tempfiles"))
                     {
-                        Directory.CreateDirectory(MainExecutablesPath1 + "tempfiles");
+                        Directory.CreateDirectory(ResizedImagesPath + "tempfiles");
                     }
                     // The name uses a 12-hour clock with no AM/PM, so it is unique only within one
                     // run of this folder.
-                    string gmicLoc = MainExecutablesPath1 +"tempfiles\\"+ DateTime.Now.ToString("ddMM_hhmmss") + ".jpg";
+                    string resizedFileName = ResizedImagesPath +"tempfiles\\"+ DateTime.Now.ToString("ddMM_hhmmss") + ".jpg";
 
                     // Images wider than 1800 px are scaled to 1800 wide while keeping the aspect
                     // ratio. For example, 3600x2400 becomes 1800x1200, is saved as a JPEG, and
@@ -727,8 +727,8 @@ namespace CartoonizePainter.View
                         var original = img;
                         img = resizeImage(img, new System.Drawing.Size(1800, (int)ht));
                         original.Dispose();
-                        img.Save(gmicLoc, System.Drawing.Imaging.ImageFormat.Jpeg);
-                        dlg.FileName = gmicLoc;
+                        img.Save(resizedFileName, System.Drawing.Imaging.ImageFormat.Jpeg);
+                        dlg.FileName = resizedFileName;
                     }
                     // The image is disposed here (a replaced original already is), which releases the
                     // lock that FromFile holds on the file before the canvas loads it.
@@ -774,12 +774,12 @@ namespace CartoonizePainter.View
             var toggleButton = stackPanel.Tag as ToggleButton;
             // The panel's Tag is bound to its pin ToggleButton, whose own Tag holds the panel's
             // resting margin as a Thickness.
-            var normalThikness = (Thickness)toggleButton.Tag;
+            var normalThickness = (Thickness)toggleButton.Tag;
             if (toggleButton.IsChecked == true)
             {
                 // When the pin is checked, the margin animates back after a 600 ms delay over 400
                 // ms, accelerating all the way, and HoldEnd keeps the final margin.
-                var thicknessAnimation = new ThicknessAnimation(normalThikness, new Duration(new TimeSpan(0, 0, 0, 0, 400)), System.Windows.Media.Animation.FillBehavior.HoldEnd);
+                var thicknessAnimation = new ThicknessAnimation(normalThickness, new Duration(new TimeSpan(0, 0, 0, 0, 400)), System.Windows.Media.Animation.FillBehavior.HoldEnd);
                 thicknessAnimation.BeginTime = new TimeSpan(0, 0, 0, 0, 600);
                 thicknessAnimation.AccelerationRatio = 1;
                 stackPanel.BeginAnimation(FrameworkElement.MarginProperty, thicknessAnimation);
@@ -891,11 +891,11 @@ namespace CartoonizePainter.View
                 worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(worker_RunWorkerCompleted);
                 SetProgressBarVisibility(Visibility.Visible, null, false);
                 var bmp = drawingCanvas.ExportToImage();
-                tempSForUpload = System.IO.Path.GetTempFileName();
-                tempSForUpload = tempSForUpload.Substring(0, tempSForUpload.Length - 3) + "jpg";
+                uploadFileName = System.IO.Path.GetTempFileName();
+                uploadFileName = uploadFileName.Substring(0, uploadFileName.Length - 3) + "jpg";
                 // The upload file is written on the UI thread before the worker starts, so the
                 // worker reads a finished file.
-                bmp.Save(tempSForUpload, System.Drawing.Imaging.ImageFormat.Jpeg);
+                bmp.Save(uploadFileName, System.Drawing.Imaging.ImageFormat.Jpeg);
                 worker.RunWorkerAsync();
             }
         }
@@ -918,7 +918,7 @@ namespace CartoonizePainter.View
                 // The result starts as false, so an exception thrown before PostImage returns
                 // still leaves a bool for the completed handler to unbox.
                 e.Result = false;
-                e.Result = this.PostImage(fbLogin.AccessToken, "https://sharepage.example/page", tempSForUpload);
+                e.Result = this.PostImage(fbLogin.AccessToken, "https://sharepage.example/page", uploadFileName);
             }
             catch (Exception ex)
             {
@@ -935,7 +935,7 @@ namespace CartoonizePainter.View
             try
             {
                 Facebook.FacebookClient fb = new Facebook.FacebookClient(AccessToken);
-                using (var fileInfo = File.OpenRead(ImagePath))
+                using (var fileStream = File.OpenRead(ImagePath))
                 {
                     // Any failure in creating the client or posting is swallowed and returned as
                     // false.
@@ -946,7 +946,7 @@ namespace CartoonizePainter.View
                         {
                             ContentType = "image/jpg",
                             FileName = Path.GetFileName(ImagePath)
-                        }.SetValue(fileInfo)
+                        }.SetValue(fileStream)
                     });
                 }
                 return true;
