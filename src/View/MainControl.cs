@@ -350,10 +350,8 @@ namespace CartoonizePainter.View
             var extension = Path.GetExtension(fileName).ToLowerInvariant();
             var encoder = GetEncoderInfo(extension == ".png" ? "image/png" : extension == ".gif" ? "image/gif" : "image/jpeg");
             var encoderParameters = new System.Drawing.Imaging.EncoderParameters(1);
-            var encoderParameter = new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)80);
-            encoderParameters.Param[0] = encoderParameter;
-            var imageToView = drawingCanvas.ExportToImage();
-            imageToView.Save(fileName, encoder, encoderParameters);
+            encoderParameters.Param[0] = new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)80);
+            drawingCanvas.ExportToImage().Save(fileName, encoder, encoderParameters);
         }
         /// <summary>
         /// Returns the first installed encoder whose MIME type matches, or null if none does.
@@ -418,16 +416,14 @@ namespace CartoonizePainter.View
             // This poller refreshes the percentage every 50 ms until Completed is set, on the UI
             // thread after the result is shown or when the conversion fails, so it can never stop
             // before the converter finishes.
-            Task.Factory.StartNew((() =>
+            Task.Factory.StartNew(() =>
             {
                 while (!Completed)
                 {
                     UpdatePercentage();
                     Thread.Sleep(50);
                 }
-            }
-              )
-            );
+            });
             Task.Factory.StartNew(() =>
             {
                 InitCartoonizer();
@@ -451,8 +447,6 @@ namespace CartoonizePainter.View
                         ApplyEffectButton.Visibility = Visibility.Visible;
                         Button_Undo.Visibility = Visibility.Visible;
                         this.progressbartext.Visibility = Visibility.Hidden;
-                        this.progressbartext.Visibility = Visibility.Hidden;
-                        this.progressbartext_Update.Visibility = Visibility.Hidden;
                         this.progressbartext_Update.Visibility = Visibility.Hidden;
                     }
                     else
@@ -461,8 +455,6 @@ namespace CartoonizePainter.View
                         ApplyEffectButton.Visibility = Visibility.Visible;
                         Button_Undo.Visibility = Visibility.Visible;
                         this.progressbartext.Visibility = Visibility.Hidden;
-                        this.progressbartext.Visibility = Visibility.Hidden;
-                        this.progressbartext_Update.Visibility = Visibility.Hidden;
                         this.progressbartext_Update.Visibility = Visibility.Hidden;
                     }
                     if (onCompleted != null)
@@ -479,12 +471,7 @@ namespace CartoonizePainter.View
 
         private void SetProgressBarVisibility(Visibility visibility, string message, bool showRegWindow)
         {
-            var window = VisualTreeHelperExtensions.FindAncestor<Window>(this) as MainWindow;
             progressbartext.Visibility = Visibility.Hidden;
-
-            progressbartext.Visibility = Visibility.Hidden;
-
-            progressbartext_Update.Visibility = Visibility.Hidden;
             progressbartext_Update.Visibility = Visibility.Hidden;
         }
 
@@ -699,7 +686,7 @@ namespace CartoonizePainter.View
                 Menu.Visibility = Visibility.Visible;
                 effectsPanelPin.Visibility = Visibility.Visible;
                 SetProgressBarVisibility(Visibility.Visible, null, true);
-                Task.Factory.StartNew((() =>
+                Task.Factory.StartNew(() =>
                 {
                     var img = System.Drawing.Image.FromFile(dlg.FileName);
 
@@ -748,25 +735,20 @@ namespace CartoonizePainter.View
                         MemoryManage.minimizeMemory();
                         SetProgressBarVisibility(Visibility.Collapsed, null, false);
                     }));
-                }));
+                });
             }
         }
         //return resized image to given size.
         public static System.Drawing.Image resizeImage(System.Drawing.Image imgToResize, System.Drawing.Size size)
         {
-            int sourceWidth = size.Width; //e.g would be 500
-            int sourceHeight = size.Height; //e.g would be 290
-
-
-
-            var b = new System.Drawing.Bitmap(sourceWidth, sourceHeight);
-            var g = System.Drawing.Graphics.FromImage((System.Drawing.Image)b);
+            var b = new System.Drawing.Bitmap(size.Width, size.Height);
+            var g = System.Drawing.Graphics.FromImage(b);
             g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
             g.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
-            g.DrawImage(imgToResize, 0, 0, sourceWidth, sourceHeight);
+            g.DrawImage(imgToResize, 0, 0, size.Width, size.Height);
             g.Dispose();
 
-            return (System.Drawing.Image)b;
+            return b;
         }
         private void StackPanel_MouseLeave(object sender, MouseEventArgs e)
         {
@@ -812,24 +794,18 @@ namespace CartoonizePainter.View
                 Button_Undo.Visibility = Visibility.Hidden;
                 SetProgressBarVisibility(Visibility.Collapsed, null, false);
                 this.progressbartext.Visibility = Visibility.Hidden;
-                this.progressbartext.Visibility = Visibility.Hidden;
-                this.progressbartext_Update.Visibility = Visibility.Hidden;
                 this.progressbartext_Update.Visibility = Visibility.Hidden;
             }
         }
         private void UpdateIcons(string lastOpened)
         {
-            Task.Factory.StartNew(() =>
-            {
-            });
-
             Task.Factory.StartNew(() => //Resize
             {
                 try
                 {
                     ProcessImage(new System.Drawing.Bitmap(CartoonizeHelper.GetImage(lastOpened, 2000), 80, 60), toolboxResize, 2000);
                 }
-                catch (Exception e) { }
+                catch { }
             });
 
             MemoryManage.minimizeMemory();
@@ -888,7 +864,7 @@ namespace CartoonizePainter.View
             {
                 BackgroundWorker worker = new BackgroundWorker();
                 worker.DoWork += worker_DoWork;
-                worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(worker_RunWorkerCompleted);
+                worker.RunWorkerCompleted += worker_RunWorkerCompleted;
                 SetProgressBarVisibility(Visibility.Visible, null, false);
                 var bmp = drawingCanvas.ExportToImage();
                 uploadFileName = System.IO.Path.GetTempFileName();
@@ -920,7 +896,7 @@ namespace CartoonizePainter.View
                 e.Result = false;
                 e.Result = this.PostImage(fbLogin.AccessToken, "https://sharepage.example/page", uploadFileName);
             }
-            catch (Exception ex)
+            catch
             {
                 e.Result = false;
             }
@@ -939,7 +915,7 @@ namespace CartoonizePainter.View
                 {
                     // Any failure in creating the client or posting is swallowed and returned as
                     // false.
-                    dynamic result = fb.Post("/me/photos", new
+                    fb.Post("/me/photos", new
                     {
                         message = Status,
                         file = new Facebook.FacebookMediaStream
@@ -980,7 +956,6 @@ namespace CartoonizePainter.View
             MemoryManage.minimizeMemory();
 
             this.progressbartext.Visibility = Visibility.Hidden;
-            this.progressbartext_Update.Visibility = Visibility.Hidden;
             this.progressbartext_Update.Visibility = Visibility.Hidden;
         }
 
