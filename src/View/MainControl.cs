@@ -318,7 +318,7 @@ namespace CartoonizePainter.View
                 // converter pass.
                 if (Secure.Instance.IsRegistered != ApplicationStat.Registered)
                 {
-                    //1. Save Image to temp
+                    // Save the image to a temp file
                     var bmp = drawingCanvas.ExportToImage();
                     var tempFileName = System.IO.Path.GetTempFileName();
                     // Swapping the last three characters turns the ".tmp" name into ".jpg", so the
@@ -326,8 +326,6 @@ namespace CartoonizePainter.View
                     tempFileName = tempFileName.Substring(0, tempFileName.Length - 3) + "jpg";
                     bmp.Save(tempFileName, System.Drawing.Imaging.ImageFormat.Jpeg);
                     lastApply = tempFileName;
-                    // apply any effect
-                    // and pass on the drawing canvas to image magick tranformatio n trial version
                     drawingCanvas.DeleteAll();
                     drawingCanvas.SetBackground(lastApply);
                     ApplyEffectButton.Visibility = Visibility.Hidden;
@@ -406,7 +404,7 @@ namespace CartoonizePainter.View
             SetProgressBarVisibility(Visibility.Visible, null, true);
             Completed = false;
 
-            //1. Save Image to temp
+            // Save the image to a temp file
             string tempFileName = Path.GetTempFileName();
             tempFileName = tempFileName.Substring(0, tempFileName.Length - 3) + "jpg";
             // File.Copy without overwrite throws if the target exists, so the path must be unused;
@@ -939,7 +937,7 @@ namespace CartoonizePainter.View
             CartoonizeHelper.DeleteEffectImages();
             SetProgressBarVisibility(Visibility.Visible, "Done", false);
 
-            //1. Save Image to temp
+            // Save the image to a temp file
             var bmp = drawingCanvas.ExportToImage();
             var tempFileName = System.IO.Path.GetTempFileName();
             tempFileName = tempFileName.Substring(0, tempFileName.Length - 3) + "jpg";
@@ -962,7 +960,7 @@ namespace CartoonizePainter.View
         private void Button_Click_4(object sender, RoutedEventArgs e)
         {
             SetProgressBarVisibility(Visibility.Visible, "Done", false);
-            //1. Save Image to temp
+            // Save the image to a temp file
             var bmp = drawingCanvas.ExportToImage();
             var tempFileName = System.IO.Path.GetTempFileName();
             tempFileName = tempFileName.Substring(0, tempFileName.Length - 3) + "jpg";
